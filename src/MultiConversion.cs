@@ -342,12 +342,9 @@ public static class MultiConversion
     /// <returns>Chonk compatible document geometries.</returns>
     public static IEnumerable<IDocumentGeometry> CreateDocumentGeometries(IEnumerable<RhinoObject> rhinoObjects, ObjectTable objectTableDocument)
     {
-        // Maps names to objects, so a name that appears twice makes ToDictionary throw.
-        var instanceDefinitionsDocument = objectTableDocument
-            .Where(o => o.ObjectType is ObjectType.InstanceDefinition)
-            .ToDictionary(
-                idef => idef.Name,
-                idef => idef);
+        // Block definitions live in the document's InstanceDefinitions, not in the object table, so
+        // the name-to-box map is built from the document, as the other calls do.
+        var instanceDefinitionsDocument = CreateInstanceDefinitionBoundingBoxes(objectTableDocument.Document);
 
         // This is an iterator: objects are converted one at a time as the caller enumerates, and a
         // failed conversion is skipped without stopping the sequence.
@@ -372,7 +369,7 @@ public static class MultiConversion
                                         (InstanceReferenceGeometry)o.Geometry,
                                         o.Id,
                                         ((InstanceObject)o).InstanceDefinition.Name,
-                                        instanceDefinitionsDocument[((InstanceObject)o).InstanceDefinition.Name].Geometry.GetBoundingBox(true));
+                                        instanceDefinitionsDocument[((InstanceObject)o).InstanceDefinition.Name]);
                     if (cr.Valid)
                         yield return cr.IDocumentGeometry;
                     break;
