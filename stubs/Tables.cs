@@ -33,10 +33,9 @@ public class ObjectTable : IEnumerable<RhinoObject>
     /// </summary>
     public Guid Add(GeometryBase geometry)
     {
-        var rhinoObject = new RhinoObject(Guid.NewGuid(), geometry);
-        topLevel.Add(rhinoObject);
-        byId.Add(rhinoObject.Id, rhinoObject);
-        return rhinoObject.Id;
+        var id = AddMember(geometry);
+        topLevel.Add(byId[id]);
+        return id;
     }
 
     /// <summary>

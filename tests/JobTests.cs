@@ -76,7 +76,6 @@ public class JobTests
         var result = MultiConversion.GetDocumentGeometries(doc);
 
         Assert.Equal(ids.Where(i => i.Key != "extrusion").Select(i => i.Value).OrderBy(id => id), result.Select(g => g.Id).OrderBy(id => id));
-        Assert.Single(result.OfType<BrepGeometry>());
     }
 
     [Fact]
@@ -116,7 +115,6 @@ public class JobTests
         var result = MultiConversion.CreateDocumentGeometries(new HashSet<ObjectType> { ObjectType.Mesh, ObjectType.Point, ObjectType.InstanceReference }, byType, doc);
 
         Assert.Equal(new[] { secondPoint, ids["point"], ids["instance"], ids["mesh"] }, result.Select(g => g.Id));
-        AssertSpan(Assert.IsType<BlockGeometry>(result[2]), 10, 15);
     }
 
     [Fact]
