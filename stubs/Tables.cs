@@ -33,9 +33,7 @@ public class ObjectTable : IEnumerable<RhinoObject>
     /// </summary>
     public Guid Add(GeometryBase geometry)
     {
-        var id = AddMember(geometry);
-        topLevel.Add(byId[id]);
-        return id;
+        return AddListed(new RhinoObject(Guid.NewGuid(), geometry));
     }
 
     /// <summary>
@@ -46,10 +44,7 @@ public class ObjectTable : IEnumerable<RhinoObject>
     {
         var definition = Document.InstanceDefinitions.ElementAt(instanceDefinitionIndex);
         var geometry = new InstanceReferenceGeometry(definition.Id, instanceXform);
-        var instance = new InstanceObject(Guid.NewGuid(), geometry, definition);
-        topLevel.Add(instance);
-        byId.Add(instance.Id, instance);
-        return instance.Id;
+        return AddListed(new InstanceObject(Guid.NewGuid(), geometry, definition));
     }
 
     /// <summary>
@@ -74,6 +69,13 @@ public class ObjectTable : IEnumerable<RhinoObject>
     public IEnumerable<T> GetObjectsByType<T>() where T : RhinoObject
     {
         return topLevel.OfType<T>().ToList();
+    }
+
+    private Guid AddListed(RhinoObject rhinoObject)
+    {
+        topLevel.Add(rhinoObject);
+        byId.Add(rhinoObject.Id, rhinoObject);
+        return rhinoObject.Id;
     }
 
     /// <summary>
