@@ -31,16 +31,16 @@ public static class MultiConversion
     {
         // The queries below are lazy: nothing is converted until KeepValidConversionResults is
         // turned into an array in the return statement.
-        var objectTableKiwi = doc.Objects;
+        var objectTable = doc.Objects;
 
         // Points
-        var points = objectTableKiwi
+        var points = objectTable
             .GetObjectList(ObjectType.Point)
             .Where(o => interest.Contains(o.Id))
             .Select(o => Conversion.DocumentGeometry(((Point)o.Geometry).Location, o.Id));
 
         // Curves
-        var curves = objectTableKiwi
+        var curves = objectTable
             .GetObjectList(ObjectType.Curve)
             .Where(o => interest.Contains(o.Id))
             .Select(o => Conversion.DocumentGeometry((Curve)o.Geometry, o.Id));
@@ -51,25 +51,25 @@ public static class MultiConversion
 
         // Blocks are looked up by definition name. An instance whose name has no entry makes the
         // indexer throw KeyNotFoundException when the query is enumerated.
-        var instances = objectTableKiwi
+        var instances = objectTable
             .GetObjectsByType<InstanceObject>()
             .Where(o => interest.Contains(o.Id))
             .Select(o => Conversion.DocumentGeometry((InstanceReferenceGeometry)o.Geometry, o.Id, o.InstanceDefinition.Name, instanceDefinitionBoundingBoxes[o.InstanceDefinition.Name]));
 
         // Meshes
-        var meshes = objectTableKiwi
+        var meshes = objectTable
             .GetObjectList(ObjectType.Mesh)
             .Where(o => interest.Contains(o.Id))
             .Select(m => Conversion.DocumentGeometry((Mesh)m.Geometry, m.Id));
 
         // Hatches
-        var hatches = objectTableKiwi
+        var hatches = objectTable
             .GetObjectList(ObjectType.Hatch)
             .Where(o => interest.Contains(o.Id))
             .Select(o => Conversion.DocumentGeometry((Hatch)o.Geometry, o.Id));
 
         // Brep
-        var breps = objectTableKiwi
+        var breps = objectTable
             .GetObjectList(ObjectType.Brep)
             .Where(o => interest.Contains(o.Id))
             .Select(o => Conversion.DocumentGeometry((Brep)o.Geometry, o.Id));
