@@ -267,9 +267,9 @@ public static class MultiConversion
             
             // The cast assumes every object in this list really is a point; a different geometry
             // type throws InvalidCastException inside the parallel loop.
-            var args = (RhinoObject o) => Conversion.DocumentGeometry(((Point)o.Geometry).Location, o.Id);
+            var converterFunc = (RhinoObject o) => Conversion.DocumentGeometry(((Point)o.Geometry).Location, o.Id);
 
-            AddValidConversionWhenPossible(allDocumentGeometries, pointObjects, args);
+            AddValidConversionWhenPossible(allDocumentGeometries, pointObjects, converterFunc);
         }
 
         // Curves
@@ -277,9 +277,9 @@ public static class MultiConversion
         {
             IList<RhinoObject> curveObjects = relevantObjects[ObjectType.Curve];
 
-            var args = (RhinoObject o) => Conversion.DocumentGeometry((Curve)o.Geometry, o.Id);
+            var converterFunc = (RhinoObject o) => Conversion.DocumentGeometry((Curve)o.Geometry, o.Id);
 
-            AddValidConversionWhenPossible(allDocumentGeometries, curveObjects, args);
+            AddValidConversionWhenPossible(allDocumentGeometries, curveObjects, converterFunc);
         }
 
         // Instances
@@ -289,13 +289,13 @@ public static class MultiConversion
 
             // The instance conversion reads the shared dictionary from several threads. This only
             // works because nothing writes to the dictionary after it has been built.
-            var args = (RhinoObject o) => Conversion.DocumentGeometry(
+            var converterFunc = (RhinoObject o) => Conversion.DocumentGeometry(
                 (InstanceReferenceGeometry)o.Geometry,
                 o.Id,
                 ((InstanceObject)o).InstanceDefinition.Name,
                 instanceDefinitionsDocument[((InstanceObject)o).InstanceDefinition.Name]);
 
-            AddValidConversionWhenPossible(allDocumentGeometries, instanceObjects, args);
+            AddValidConversionWhenPossible(allDocumentGeometries, instanceObjects, converterFunc);
         }
 
         // Meshes
@@ -303,9 +303,9 @@ public static class MultiConversion
         {
             IList<RhinoObject> meshObjects = relevantObjects[ObjectType.Mesh];
 
-            var args = (RhinoObject o) => Conversion.DocumentGeometry((Mesh)o.Geometry, o.Id);
+            var converterFunc = (RhinoObject o) => Conversion.DocumentGeometry((Mesh)o.Geometry, o.Id);
 
-            AddValidConversionWhenPossible(allDocumentGeometries, meshObjects, args);
+            AddValidConversionWhenPossible(allDocumentGeometries, meshObjects, converterFunc);
         }
 
         // Hatches
@@ -313,9 +313,9 @@ public static class MultiConversion
         {
             IList<RhinoObject> hatchObjects = relevantObjects[ObjectType.Hatch];
 
-            var args = (RhinoObject o) => Conversion.DocumentGeometry((Hatch)o.Geometry, o.Id);
+            var converterFunc = (RhinoObject o) => Conversion.DocumentGeometry((Hatch)o.Geometry, o.Id);
 
-            AddValidConversionWhenPossible(allDocumentGeometries, hatchObjects, args);
+            AddValidConversionWhenPossible(allDocumentGeometries, hatchObjects, converterFunc);
         }
 
         // Breps
@@ -323,9 +323,9 @@ public static class MultiConversion
         {
             IList<RhinoObject> brepObjects = relevantObjects[ObjectType.Brep];
 
-            var args = (RhinoObject o) => Conversion.DocumentGeometry((Brep)o.Geometry, o.Id);
+            var converterFunc = (RhinoObject o) => Conversion.DocumentGeometry((Brep)o.Geometry, o.Id);
 
-            AddValidConversionWhenPossible(allDocumentGeometries, brepObjects, args);
+            AddValidConversionWhenPossible(allDocumentGeometries, brepObjects, converterFunc);
         }
 
         // Results are grouped by type in the order the blocks above run, and within each type they
