@@ -236,11 +236,9 @@ public static class MultiConversion
             conversions[i] = converterFunc(rhinoObjects[i])
         );
 
-        var docGeoms = KeepValidConversionResults(conversions);
-
         // Appending happens after the parallel loop, on the calling thread, so the list itself is
         // never touched concurrently.
-        allDocumentGeometries.AddRange(docGeoms);
+        allDocumentGeometries.AddRange(KeepValidConversionResults(conversions));
     }
 
     /// <summary>
